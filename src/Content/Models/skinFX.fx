@@ -1,0 +1,5 @@
+parameter View
+parameter Projection
+parameter BasicTexture
+technique TransformTechnique
+technique BlackAndWhiteTechnique

@@ -1,0 +1,6 @@
+parameter World
+parameter View
+parameter Projection
+parameter Texture
+technique Toon
+technique NormalDepth

@@ -1,0 +1,7 @@
+parameter SceneTexture
+parameter NormalDepthTexture
+parameter EdgeWidth
+parameter EdgeIntensity
+technique Normal
+technique BlackAndWhite
+technique Dream
