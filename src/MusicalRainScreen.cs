@@ -78,6 +78,7 @@ namespace LanriTro
 
         private Texture2D backgroundTexture;
         private Texture2D loadingTexture;
+        private Texture2D[] loadingTextures = new Texture2D[5];
         private Texture2D blankTexture;
         
         private Viewport viewport;
@@ -352,7 +353,11 @@ namespace LanriTro
         void LoadingScreenBG()
         {
             backgroundTexture = content.Load<Texture2D>(@"Content/Loading/gradient");
-            loadingTexture = content.Load<Texture2D>(@"Content/Loading/background" + loadingSequence.ToString());
+            // All loading frames are loaded here, on the main thread, so the animation thread
+            // never uses the content manager while the heavy content loads.
+            for (int i = 0; i < loadingTextures.Length; i++)
+                loadingTextures[i] = content.Load<Texture2D>(@"Content/Loading/background" + i.ToString());
+            loadingTexture = loadingTextures[loadingSequence];
 
             // Full screen
             viewport = graphics.GraphicsDevice.Viewport;
@@ -625,8 +630,8 @@ namespace LanriTro
 
         private void DrawLoadAnimation(GameTime gameTime)
         {
-            // This runs on the worker thread. Any exception from drawing or loading is swallowed
-            // so the load can continue.
+            // This runs on the worker thread. Any exception from drawing is swallowed so the load
+            // can continue.
             if (graphics.GraphicsDevice == null || graphics.GraphicsDevice.IsDisposed)
                 return;
             try
@@ -640,7 +645,7 @@ namespace LanriTro
                 // Cycles through the loading frames background0 to background4.
                 loadingSequence = (loadingSequence + 1) % 5;
                 
-                loadingTexture = content.Load<Texture2D>(@"Content/Loading/background" + loadingSequence.ToString());
+                loadingTexture = loadingTextures[loadingSequence];
             }
             catch
             {
