@@ -207,10 +207,10 @@ namespace LanriTro
                         soundBank.PlayCue(BPM.ToString() + "_" + instrument + "_Loop");
                     }
 
-                    // The overshoot past the loop length is dropped when resetting to zero, so
-                    // small drift can build up over many loops.
+                    // Taking off one loop length keeps the lead and the overshoot, so no drift
+                    // builds up over many loops.
                     lastMusicTimeSpan = musicTimeSpan;
-                    musicTimeSpan = TimeSpan.Zero;
+                    musicTimeSpan -= TimeSpan.FromMilliseconds(60000 * numMeasures / BPM);
                 }
 
                 // Scrolls 20 pixels per second and wraps at half the viewport width, the width of
@@ -422,8 +422,8 @@ namespace LanriTro
 
         public float PlayedPercent()
         {
-            // Fraction of the current loop played, 0 to about 1; uses the same integer loop length
-            // as Update.
+            // Fraction of the current loop played, just under 0 (the cue's lead) to about 1; uses
+            // the same integer loop length as Update.
             return (float)(musicTimeSpan.TotalMilliseconds / (60000 * numMeasures / BPM));
         }
 

@@ -27,12 +27,13 @@ namespace LanriTro
         {
             musicTimeSpan += gameTime.ElapsedGameTime;
             // Same integer loop length as the free-play screen, but cues fire 30 ms early;
-            // isNewMeasure is true for exactly one update per loop.
+            // isNewMeasure is true for exactly one update per loop. Taking off one loop length
+            // keeps the lead and the frame overshoot, so loops stay as long as the audio loop.
             if (musicTimeSpan.Add(TimeSpan.FromMilliseconds(StimatedPlayCueDelay())) > TimeSpan.FromMilliseconds(60000 * numMeasures / BPM))
             {
                 isNewMeasure = true;
                 lastMusicTimeSpan = musicTimeSpan;
-                musicTimeSpan = TimeSpan.Zero;
+                musicTimeSpan -= TimeSpan.FromMilliseconds(60000 * numMeasures / BPM);
             }
             else
             {
@@ -73,7 +74,8 @@ namespace LanriTro
         {
             get
             {
-                // Fraction of the current loop played, from 0 to about 1.
+                // Fraction of the current loop played, from just under 0 (the cue's lead) to
+                // about 1.
                 return (float)(musicTimeSpan.TotalMilliseconds / (60000 * numMeasures / BPM));
             }
         }

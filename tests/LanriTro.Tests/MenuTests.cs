@@ -71,6 +71,13 @@ namespace LanriTro.Tests
                 play.Keys("Right", "Right", "Enter");
                 play.Frames(60000 * 16 / 122 / 16 + 1);
                 Assert.Equal(new[] { "122_Drums_Loop" }, play.Cues);
+
+                // Loops follow each other a whole 7868 ms apart, 472 or 473 frames.
+                play.Until(() => play.Cues.Length == 2);
+                play.Frames(471);
+                Assert.Equal(2, play.Cues.Length);
+                play.Frames(2);
+                Assert.Equal(3, play.Cues.Length);
             }
         }
 

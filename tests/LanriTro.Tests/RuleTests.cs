@@ -51,9 +51,15 @@ namespace LanriTro.Tests
             Assert.Equal(5303 / 5333f, orchestra.PlayedPercent, 4);
             orchestra.Update(Elapsed(1));
             Assert.True(orchestra.isNewMeasure);
-            Assert.Equal(TimeSpan.Zero, orchestra.musicTimeSpan);
+            Assert.Equal(TimeSpan.FromMilliseconds(-29), orchestra.musicTimeSpan);
             orchestra.Update(Elapsed(1));
             Assert.False(orchestra.isNewMeasure);
+
+            // The next loop keeps the lead and the overshoot: it is a whole 5333 ms long.
+            orchestra.Update(Elapsed(5331));
+            Assert.False(orchestra.isNewMeasure);
+            orchestra.Update(Elapsed(1));
+            Assert.True(orchestra.isNewMeasure);
         }
 
         [Fact]
