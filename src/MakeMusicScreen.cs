@@ -232,10 +232,10 @@ namespace LanriTro
                     backgroundMovingLightSpeed = 0.5f;
                 }
             }
-            // Creating a network session moves this screen to the lobby.
+            // A network session back in the lobby state moves this screen to the lobby.
             if ((networkSession != null)
                 && !IsExiting
-                && (networkSession.SessionState == NetworkSessionState.Creating))
+                && (networkSession.SessionState == NetworkSessionState.Lobby))
             {
                 LoadingScreen.Load(ScreenManager, true,
                     new BackgroundScreen(),
