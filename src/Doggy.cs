@@ -155,6 +155,17 @@ namespace LanriTro
                 pose.CurrentBlendController = null;
             }
         }
+        /// <summary>
+        /// Takes the animators and controllers this dog added out of the game's components.
+        /// </summary>
+        public void RemoveComponents()
+        {
+            game.Components.Remove(doggyAnimator);
+            game.Components.Remove(wingsAnimator);
+            game.Components.Remove(wingsAnimationController);
+            foreach (AnimationController controller in animationList.Values)
+                game.Components.Remove(controller);
+        }
         private void InitializeAnimationList()
         {
             animationList.Add("idle", new AnimationController(game.ScreenManager.Game, doggyAnimator.Animations["idle"]));

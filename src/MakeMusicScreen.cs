@@ -167,6 +167,9 @@ namespace LanriTro
         /// </summary>
         public override void UnloadContent()
         {
+            soundBank.Dispose();
+            waveBank.Dispose();
+            audioEngine.Dispose();
             content.Unload();
         }
 

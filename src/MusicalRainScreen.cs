@@ -388,6 +388,17 @@ namespace LanriTro
             if (sceneRenderTarget != null) { sceneRenderTarget.Dispose(); sceneRenderTarget = null; }
             if (normalDepthRenderTarget != null) { normalDepthRenderTarget.Dispose(); normalDepthRenderTarget = null; }
 
+            soundBank.Dispose();
+            waveBank.Dispose();
+            audioEngine.Dispose();
+
+            // The particle systems and the dogs' animation components leave the game with the
+            // screen.
+            Components.Remove(explosionParticles);
+            Components.Remove(explosionSmokeParticles);
+            Components.Remove(musicalNoteParticleSystem);
+            if (doggy01 != null) { doggy01.RemoveComponents(); doggy02.RemoveComponents(); }
+
             content.Unload();
         }
 

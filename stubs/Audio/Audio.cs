@@ -8,7 +8,7 @@ using System.Linq;
 namespace Microsoft.Xna.Framework.Audio
 {
     /// <summary>Reads the engine's categories, one `category NAME` line each.</summary>
-    public class AudioEngine
+    public class AudioEngine : IDisposable
     {
         string[] categories;
 
@@ -23,6 +23,11 @@ namespace Microsoft.Xna.Framework.Audio
             if (!categories.Contains(name))
                 throw new ArgumentException("Unknown audio category: " + name);
             return new AudioCategory(name);
+        }
+
+        /// <summary>Holds nothing to release here.</summary>
+        public void Dispose()
+        {
         }
 
         /// <summary>The file's lines, less blank and `//` ones; the path is under the program's folder.</summary>
@@ -50,16 +55,20 @@ namespace Microsoft.Xna.Framework.Audio
     }
 
     /// <summary>The wave bank file only has to exist.</summary>
-    public class WaveBank
+    public class WaveBank : IDisposable
     {
         public WaveBank(AudioEngine audioEngine, string nonStreamingWaveBankFilename)
         {
             AudioEngine.ReadLines(nonStreamingWaveBankFilename);
         }
+
+        public void Dispose()
+        {
+        }
     }
 
     /// <summary>Plays only the cues its file lists, one name a line.</summary>
-    public class SoundBank
+    public class SoundBank : IDisposable
     {
         string[] cues;
 
@@ -73,6 +82,10 @@ namespace Microsoft.Xna.Framework.Audio
             if (!cues.Contains(cueName))
                 throw new ArgumentException("Unknown cue: " + cueName);
             Console.WriteLine("cue: " + cueName);
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Linq;
+using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
 
 namespace LanriTro.Tests
@@ -100,6 +101,8 @@ namespace LanriTro.Tests
                 play.Keys("Escape", "Down", "Enter", "60");
                 Assert.Empty(play.Screens<MusicalRainScreen>());
                 Assert.Contains("\"Musical Rain\" Yellow", play.Screen);
+                Assert.Equal(new[] { typeof(ScreenManager), typeof(MessageDisplayComponent), typeof(GamerServicesComponent) },
+                    play.Game.Components.Select(c => c.GetType()).ToArray());
             }
         }
     }
