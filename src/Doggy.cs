@@ -22,7 +22,7 @@ namespace LanriTro
         ModelAnimator doggyAnimator;
         Effect myEffect;
         Texture2D doggyTexture;
-        TimeSpan auxTimeSpan, deltaTimeSpan;
+        TimeSpan currentTime, actionStartTime;
         float speed, scale, scalevelocity;
         Vector3 pos;
         public Vector3 position3D
@@ -33,7 +33,7 @@ namespace LanriTro
                 pos = value;
                 // Every position change rebuilds the box so collision checks always match the
                 // current position and scale.
-                CalculateBoundixBox();
+                CalculateBoundingBox();
             }
         }
         public float X
@@ -47,7 +47,7 @@ namespace LanriTro
                     {
                         pos.X = (value);
                     }
-                CalculateBoundixBox();
+                CalculateBoundingBox();
             }
         }
         public float Y
@@ -56,7 +56,7 @@ namespace LanriTro
             set
             {
                 pos.Y = value;
-                CalculateBoundixBox();
+                CalculateBoundingBox();
             }
         }
         private Dictionary<string, Keys> keyMap = new Dictionary<string, Keys>();
@@ -132,7 +132,7 @@ namespace LanriTro
                 keyMap.Add("X", Keys.S);
                 keyMap.Add("Y", Keys.Tab);
             }
-            CalculateBoundixBox();
+            CalculateBoundingBox();
             doggyAnimator = new ModelAnimator(game.ScreenManager.Game, model);
             doggyAnimator.Visible = false;
             
@@ -182,7 +182,7 @@ namespace LanriTro
 
         public void Update(GameTime gameTime)
         {
-            auxTimeSpan = gameTime.TotalGameTime;
+            currentTime = gameTime.TotalGameTime;
             // A Dancing state left over from a finished level is dropped once hasWon clears, so
             // input goes back to Walking.
             if (doggyInputState.Equals(DoggyInputState.Dancing) && !game.currentLevel.hasWon)
@@ -231,7 +231,7 @@ namespace LanriTro
                     scalevelocity = 0;
                 }
                 else
-                if (auxTimeSpan.Subtract(deltaTimeSpan) >= TimeSpan.FromMilliseconds(60000 * game.currentLevel.numMeasures * 3 / game.currentLevel.BPM))
+                if (currentTime.Subtract(actionStartTime) >= TimeSpan.FromMilliseconds(60000 * game.currentLevel.numMeasures * 3 / game.currentLevel.BPM))
                 {
                     scalevelocity = -0.005f;
                 }
@@ -239,7 +239,7 @@ namespace LanriTro
             // Flying
             if (doggyInputState.Equals(DoggyInputState.Flying))
             {
-                if (auxTimeSpan.Subtract(deltaTimeSpan) >= TimeSpan.FromMilliseconds(60000 * game.currentLevel.numMeasures * 3 / game.currentLevel.BPM))
+                if (currentTime.Subtract(actionStartTime) >= TimeSpan.FromMilliseconds(60000 * game.currentLevel.numMeasures * 3 / game.currentLevel.BPM))
                 {
                     velocity3D.Y = -1;
                     speed = 1;
@@ -252,11 +252,11 @@ namespace LanriTro
                         // uses the Milliseconds component (0 to 999), not the total, so the phase
                         // wraps every second. The clamp above has already run this frame, so Y can
                         // sit up to 1 unit outside [10, 100] until the next frame.
-                        Y = Y + (float)Math.Sin(2 * (float)Math.PI * auxTimeSpan.Subtract(deltaTimeSpan).Milliseconds / 1000);
+                        Y = Y + (float)Math.Sin(2 * (float)Math.PI * currentTime.Subtract(actionStartTime).Milliseconds / 1000);
                 }
             }
             //Speed
-            if (speed > 1 && auxTimeSpan.Subtract(deltaTimeSpan) >= TimeSpan.FromMilliseconds(60000 * game.currentLevel.numMeasures * 3 / game.currentLevel.BPM))
+            if (speed > 1 && currentTime.Subtract(actionStartTime) >= TimeSpan.FromMilliseconds(60000 * game.currentLevel.numMeasures * 3 / game.currentLevel.BPM))
             {
                 speed = 1;
                 game.PostProcessingEffectSettingsIndex = 0;
@@ -289,7 +289,7 @@ namespace LanriTro
                 wingsAnimator.Draw(gameTime);
             }
 
-            Matrix v = Matrix.CreateTranslation(position3D);
+            Matrix translation = Matrix.CreateTranslation(position3D);
             
 
             foreach (ModelMesh mesh in model.Meshes)
@@ -311,7 +311,7 @@ namespace LanriTro
 
                         // Scale is applied before translation, so the dog grows from its feet at
                         // position3D.
-                        part.Effect.Parameters["View"].SetValue(Matrix.CreateScale(scale) * v * game.view);
+                        part.Effect.Parameters["View"].SetValue(Matrix.CreateScale(scale) * translation * game.view);
                         part.Effect.Parameters["Projection"].SetValue(game.projection);
                         // This sets each player's own texture every frame, because both dogs share
                         // the model's effects.
@@ -343,7 +343,7 @@ namespace LanriTro
 
                 // Up and down are allowed only inside the power-up window, and height is kept
                 // roughly between 10 and 30.
-                if (velocity3D.Y == 0 && Y > 3 && (auxTimeSpan.Subtract(deltaTimeSpan) < TimeSpan.FromMilliseconds(60000 * game.currentLevel.numMeasures * 3 / game.currentLevel.BPM)))
+                if (velocity3D.Y == 0 && Y > 3 && (currentTime.Subtract(actionStartTime) < TimeSpan.FromMilliseconds(60000 * game.currentLevel.numMeasures * 3 / game.currentLevel.BPM)))
                 {
                     if (keyState.IsKeyDown(keyMap["X"]) || gamePadState.ThumbSticks.Right.Y < 0 || gamePadState.ThumbSticks.Left.Y < 0)
                     {
@@ -475,7 +475,7 @@ namespace LanriTro
             DetermineAnimationController();
         }
 
-        private void CalculateBoundixBox()
+        private void CalculateBoundingBox()
         {
            
             // The box is 20 * scale deep in Z and 10 * scale wide in X (radius / 2 each side). It
@@ -629,7 +629,7 @@ namespace LanriTro
             if (game.currentLevel.hasWon && !nextAnimation.Equals("dance"))
             {
                 nextAnimation = "dance";
-                deltaTimeSpan = auxTimeSpan;
+                actionStartTime = currentTime;
             }
 
             if (nextAnimation.Equals("jump 360") || nextAnimation.Equals("flip") || nextAnimation.Equals("backflip") || nextAnimation.Equals("kick-01"))
@@ -647,12 +647,12 @@ namespace LanriTro
                 // Status: Dancing
                 if (nextAnimation.Equals("dance"))
                 {
-                    TimeSpan time = auxTimeSpan.Subtract(deltaTimeSpan);
+                    TimeSpan time = currentTime.Subtract(actionStartTime);
                     if (time.TotalMilliseconds < 500)
                     {
                         // Dance fades in linearly over 500 ms. At 250 ms the blend factor is 0.5.
                         RunController(animationList[currentAnimation], animationList[nextAnimation],
-                            (float)auxTimeSpan.Subtract(deltaTimeSpan).TotalMilliseconds / 500);
+                            (float)currentTime.Subtract(actionStartTime).TotalMilliseconds / 500);
                     }
                     else
                     {
@@ -663,7 +663,7 @@ namespace LanriTro
                 // Status: Walking
                 else if (nextAnimation.Equals("walk"))
                 {
-                    TimeSpan time = auxTimeSpan.Subtract(deltaTimeSpan);
+                    TimeSpan time = currentTime.Subtract(actionStartTime);
                     // Walk fades in over 1000 ms from the Fly call, then takes over fully.
                     if (time.TotalMilliseconds > 1000)
                     {
@@ -673,7 +673,7 @@ namespace LanriTro
                     else
                     {
                         RunController(animationList[currentAnimation], animationList[nextAnimation],
-                            (float)auxTimeSpan.Subtract(deltaTimeSpan).TotalMilliseconds / 1000);
+                            (float)currentTime.Subtract(actionStartTime).TotalMilliseconds / 1000);
                     }
                 }
                 // Status: Strafing
@@ -747,7 +747,7 @@ namespace LanriTro
         {
             nextAnimation = "dance";
             animationList[nextAnimation].ElapsedTime = 0;
-            deltaTimeSpan = auxTimeSpan;
+            actionStartTime = currentTime;
             // Setting velocity to -1 makes a dog that is in the air come down. A dog already on
             // the ground is caught by the landing check at Y ≤ 0.
             velocity3D.Y = -1;
@@ -756,14 +756,14 @@ namespace LanriTro
 
         public void Grow()
         {
-            deltaTimeSpan = auxTimeSpan;
+            actionStartTime = currentTime;
             scalevelocity = 0.003f;
         }
 
         public void Turbo()
         {
             game.PostProcessingEffectSettingsIndex = 2;
-            deltaTimeSpan = auxTimeSpan;
+            actionStartTime = currentTime;
             // Speed multiplies both movement and the jump peak. Update drops it back to 1 and
             // resets the post-processing index when the window ends.
             speed = 3;
@@ -772,7 +772,7 @@ namespace LanriTro
         public void Fly()
         {
             game.PostProcessingEffectSettingsIndex = 4;
-            deltaTimeSpan = auxTimeSpan;
+            actionStartTime = currentTime;
             // Takeoff starts upward. Update's clamp to 10..100 and HandleUpDown take over from
             // there.
             velocity3D.Y = 1;

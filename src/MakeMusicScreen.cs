@@ -370,19 +370,19 @@ namespace LanriTro
             spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
 
             Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
-            var rectangle = new Rectangle(0, 0, viewport.Width, viewport.Height);
-            var rectangle2 = new Rectangle(0, 0, viewport.Width / 2, viewport.Height);
+            var fullscreen = new Rectangle(0, 0, viewport.Width, viewport.Height);
+            var tile = new Rectangle(0, 0, viewport.Width / 2, viewport.Height);
 
             // Three copies at offsets 0, +width and -width cover the screen at any scroll offset
             // from 0 to the tile width.
-            rectangle2.X = (int)backgroundMovingTextureCoordinates.X;
-            spriteBatch.Draw(backgroundMovingTexture, rectangle2, Color.White);
-            rectangle2.X += rectangle2.Width;
-            spriteBatch.Draw(backgroundMovingTexture, rectangle2, Color.White);
-            rectangle2.X -= rectangle2.Width * 2;
-            spriteBatch.Draw(backgroundMovingTexture, rectangle2, Color.White);
+            tile.X = (int)backgroundMovingTextureCoordinates.X;
+            spriteBatch.Draw(backgroundMovingTexture, tile, Color.White);
+            tile.X += tile.Width;
+            spriteBatch.Draw(backgroundMovingTexture, tile, Color.White);
+            tile.X -= tile.Width * 2;
+            spriteBatch.Draw(backgroundMovingTexture, tile, Color.White);
             // The static background is tinted by the fading brightness, giving the pulsing light.
-            spriteBatch.Draw(backgroundTexture, rectangle, new Color((byte)backgroundMovingfade, (byte)backgroundMovingfade, (byte)backgroundMovingfade));
+            spriteBatch.Draw(backgroundTexture, fullscreen, new Color((byte)backgroundMovingfade, (byte)backgroundMovingfade, (byte)backgroundMovingfade));
             var alpha = TransitionAlpha;
             spriteBatch.Draw(logoTexture, new Vector2(100, 400), new Color(alpha, alpha, alpha));
 
