@@ -78,7 +78,7 @@ namespace LanriTro
             this.playerIndex = playerIndex;
 
             model = game.content.Load<Model>("Content/Models/doggymodel");
-            doggyTexture = (Texture2D)game.content.Load<Texture2D>("Content/Models/doggy0" + playerIndex);
+            doggyTexture = game.content.Load<Texture2D>("Content/Models/doggy0" + playerIndex);
 
             myEffect = game.skinFX;
             // Only player 1 replaces the model's effects. Both dogs load the same "doggymodel"

@@ -191,8 +191,7 @@ namespace LanriTro
                 enemyPosition.X += (float)(random.NextDouble() - 0.5) * 10;
                 enemyPosition.Y += (float)(random.NextDouble() - 0.5) * 10;
 
-                Vector2 throb = new Vector2(200, 200);
-                enemyPosition = Vector2.Lerp(enemyPosition, throb, 0.05f);
+                enemyPosition = Vector2.Lerp(enemyPosition, new Vector2(200, 200), 0.05f);
 
 
                 // Accumulates only while the screen is active, so pausing also pauses the loop
@@ -402,11 +401,11 @@ namespace LanriTro
                 {
                     spriteBatch.Draw(textureInstruments[instrument], position, null, Color.White, 0, new Vector2(textureInstruments[instrument].Width / 2f, textureInstruments[instrument].Height / 2f), 1, SpriteEffects.None, 0);
                 }
-                position.X += (float)textureInstruments[instrument].Width * 2;
+                position.X += textureInstruments[instrument].Width * 2;
             }
 
             // Draw the sequence of instruments
-            float spaceBetweenInstruments = (float)2 * (float)Math.PI / (float)activeInstruments.Count;
+            float spaceBetweenInstruments = MathHelper.TwoPi / activeInstruments.Count;
             float startAngle = 0;
             foreach (String instrument in activeInstruments)
             {

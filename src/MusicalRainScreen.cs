@@ -221,7 +221,7 @@ namespace LanriTro
             // Set full screen mode
             graphics.IsFullScreen = true;
 
-            aspectRatio = (float)graphics.PreferredBackBufferWidth / (float)graphics.PreferredBackBufferHeight;
+            aspectRatio = (float)graphics.PreferredBackBufferWidth / graphics.PreferredBackBufferHeight;
             // The field of view is based on a fixed 1280 by 853 ratio and does not depend on the
             // back buffer, so only aspectRatio and the camera distance adapt.
             fieldOfView = MathHelper.PiOver4 * (float)Math.Sqrt(1280.0 / 853.0);
@@ -999,7 +999,7 @@ namespace LanriTro
             }
 
             // ...recalculate the aspect ratio so that AR_VALUE is accurate
-            aspectRatio = (float)graphics.PreferredBackBufferWidth / (float)graphics.PreferredBackBufferHeight;
+            aspectRatio = (float)graphics.PreferredBackBufferWidth / graphics.PreferredBackBufferHeight;
 
             fieldOfView = MathHelper.PiOver4 * (float)Math.Sqrt(1280.0 / 853.0);
             cameraPosition = SuggestedCameraPosition(aspectRatio);
