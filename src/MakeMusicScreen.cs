@@ -328,7 +328,7 @@ namespace LanriTro
 
             // Input from all four player slots adds up, then is clamped to length 1 so combined
             // inputs move no faster.
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < InputState.MaxInputs; i++)
             {
                 if (input.CurrentKeyboardStates[i].IsKeyDown(Keys.Left)) movement.X--;
                 if (input.CurrentKeyboardStates[i].IsKeyDown(Keys.Right)) movement.X++;

@@ -414,7 +414,7 @@ namespace LanriTro
             int startPlayerTwo = 0;
 
             // Find initial index for player one
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < InputState.MaxInputs; i++)
             {
                 GamePadState gpState = GamePad.GetState((PlayerIndex)i);
                 if (gpState.IsConnected)
@@ -426,7 +426,7 @@ namespace LanriTro
             }
 
             // Find recommended index for player two
-            for (int i = startPlayerTwo + 1; i < 4; i++)
+            for (int i = startPlayerTwo + 1; i < InputState.MaxInputs; i++)
             {
                 if (GamePad.GetState((PlayerIndex)i).IsConnected)
                 {
@@ -654,7 +654,7 @@ namespace LanriTro
                 Thread.Sleep(1000);
 
                 // Cycles through the loading frames background0 to background4.
-                loadingSequence = (loadingSequence + 1) % 5;
+                loadingSequence = (loadingSequence + 1) % loadingTextures.Length;
                 
                 loadingTexture = loadingTextures[loadingSequence];
             }
